@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Galdelin.RemoteConsumption.App.Core.Enums;
 using Galdelin.RemoteConsumption.App.Core.Pages;
 using ZXing.Net.Mobile.Forms;
@@ -38,7 +39,9 @@ namespace Galdelin.RemoteConsumption.App.Core
 
         public static AppMode Mode { get; set; }
 		public App ()
-		{			
+		{
+			InitializeComponent();
+
 			// Runs before OnStart, so it sees only persisted properties. A remembered name opens
 			// the PIN screen, otherwise the full login.
 			if (Username != null)

@@ -1,5 +1,6 @@
 using System;
 
+using Galdelin.RemoteConsumption.App.Core.ApiCalls;
 using Galdelin.RemoteConsumption.App.Core.CustomRenders;
 
 using Xamarin.Forms;
@@ -13,7 +14,26 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages
         public ForgotPinPage()
         {
             InitializeComponent();
+            BindingContext = this;
         }
+
+        public string UsernamePinForgot { get; set; }
+
+        /// <summary>
+        /// Sends the name as a PIN reset request to the backend that the name belongs to. The page
+        /// shows "Link is verzonden" whatever the answer, so a failed request is not reported.
+        /// </summary>
+        public Command SubmitPinCommand => new Command(async () =>
+        {
+            try
+            {
+                App.SetAppMode(UsernamePinForgot);
+                await ApiClient.RequestPinReset(UsernamePinForgot);
+            }
+            catch
+            {
+            }
+        });
 
         protected override void OnAppearing()
         {

@@ -19,12 +19,8 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages
             };
             passwordEntry.Completed += (s, e) =>
             {
-                // Pressing enter in the PIN field calls DoLogin directly, so TryLogin's whitespace
-                // check and its message are not applied on this path.
-                if (usernameEntry.Text != "" && passwordEntry.Text != "")
-                {
-                    DoLogin();
-                }
+                // Pressing enter in the PIN field checks the fields as the login button does.
+                TryLogin();
             };
         }
 

@@ -1,8 +1,6 @@
 using Galdelin.RemoteConsumption.App.Core.ApiCalls;
 using Galdelin.RemoteConsumption.App.Core.Models;
-using Galdelin.RemoteConsumption.App.Core.Models.Returnable;
 using Galdelin.RemoteConsumption.App.Core.ViewModels;
-using Galdelin.RemoteConsumption.App.Core.Views;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;

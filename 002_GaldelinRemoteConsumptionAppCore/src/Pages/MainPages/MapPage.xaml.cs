@@ -1,7 +1,6 @@
 using Galdelin.RemoteConsumption.App.Core.ApiCalls;
 using Galdelin.RemoteConsumption.App.Core.Controls;
 using Galdelin.RemoteConsumption.App.Core.Models;
-using Galdelin.RemoteConsumption.App.Core.Validator;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
@@ -134,12 +133,15 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         }
 
         /// <summary>
-        /// Only records the id. The map moves during the next LoadData, which OnAppearing runs only
-        /// the first time the page appears.
+        /// Moves the map at once when the carriers are loaded. Before that, it only records the id
+        /// for the first LoadData, which OnAppearing runs the first time the page appears.
         /// </summary>
         public void FocusOnCarrier(int carrierId)
         {
-            _carrierToFocus = carrierId;
+            if (_carriers != null)
+                FocusOnCarrierInternal(carrierId);
+            else
+                _carrierToFocus = carrierId;
         }
 
         public bool FocusOnCarrierInternal(int carrierId)

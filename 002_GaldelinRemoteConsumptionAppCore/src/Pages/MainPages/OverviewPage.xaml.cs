@@ -1,5 +1,6 @@
 using System;
 using Galdelin.RemoteConsumption.App.Core.ApiCalls;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Galdelin.RemoteConsumption.App.Core.Models;
 using Xamarin.Forms;
@@ -83,20 +84,20 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
 
         /// <summary>
         /// Filters the last loaded carriers by the current search text. Empty or whitespace text
-        /// shows the full list as the same collection instance, with no copy. Otherwise a new
-        /// collection is built, so filtering never alters _allModels. Contains is ordinal and
-        /// case-sensitive, and a null field never matches.
+        /// shows the full list, in the loaded order as the same collection instance, with no copy.
+        /// Otherwise a new collection is built, so filtering never alters _allModels. Contains is
+        /// ordinal and case-sensitive, and a null field never matches.
         /// </summary>
         private void RefreshData()
         {
             var searchText = SearchValue;
             if (string.IsNullOrWhiteSpace(searchText))
             {
-                Models = _allModels;
+                Models = Order(_allModels);
                 return;
             }
 
-            Models = new ObservableCollection<CarrierModel>(_allModels.Where(x =>
+            Models = Order(_allModels.Where(x =>
                 (string.IsNullOrWhiteSpace(searchText)
                     || (x.Name?.Contains(searchText) == true
                         || x.SerialNumber?.Contains(searchText) == true
@@ -107,14 +108,35 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         }
 
         /// <summary>
-        /// Loads only on the first appearance, so coming back from map, consumption or return pages
-        /// keeps the current list and search. The refresh toolbar item reloads on demand.
+        /// Applies the consumption-percentage order chosen on OverviewFilterPage. The consumption
+        /// percentage rises as ConsumptionProgress, the part left, falls. "Geen" or no choice keeps
+        /// the loaded order.
+        /// </summary>
+        private ObservableCollection<CarrierModel> Order(IEnumerable<CarrierModel> models)
+        {
+            Application.Current.Properties.TryGetValue("verbruikpercentageFilter", out var filter);
+            switch (filter as string)
+            {
+                case "Oplopend":
+                    return new ObservableCollection<CarrierModel>(models.OrderByDescending(x => x.ConsumptionProgress));
+                case "Aflopend":
+                    return new ObservableCollection<CarrierModel>(models.OrderBy(x => x.ConsumptionProgress));
+                default:
+                    return models as ObservableCollection<CarrierModel> ?? new ObservableCollection<CarrierModel>(models);
+            }
+        }
+
+        /// <summary>
+        /// Loads only on the first appearance, so coming back from map, consumption, return or
+        /// filter pages keeps the current list and search, in the order last chosen. The refresh
+        /// toolbar item reloads on demand.
         /// </summary>
         protected override async void OnAppearing()
         {
             // Skips loading while a load is already running.
             if (IsBusy) return;
             if (FirstLoad) await LoadData();
+            else RefreshData();
             FirstLoad = false;
         }
 
@@ -197,6 +219,11 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         private async void RefreshToolbarItem_ClickedHandler(object sender, EventArgs e)
         {
             await LoadData();
+        }
+
+        private async void FilterToolbarItem_ClickedHandler(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new OverviewFilterPage());
         }
 
         private void MapButton_ClickedHandler(object sender, EventArgs e)

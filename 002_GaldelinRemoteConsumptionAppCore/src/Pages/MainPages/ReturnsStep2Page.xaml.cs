@@ -182,10 +182,12 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
                 // IsBusy drives the BusyIndicator overlay in the XAML.
                 IsBusy = true;
                 await ApiClient.ReturnCarrier(CarrierModel.Id, new CarrierReturnedModel{CollectionAddress = AddressModel});
-                // After popping to the root, the page asks the enclosing MainPage to show the
-                // overview. If the parent chain holds no MainPage, only the pop happens.
+                // The enclosing MainPage is taken before popping to the root, which cuts this page
+                // from its parents; after the pop it shows the overview. If the parent chain holds
+                // no MainPage, only the pop happens.
+                var mainPage = Parent?.Parent as MainPage;
                 await Navigation.PopToRootAsync();
-                (Parent?.Parent as MainPage)?.SwitchToOverview();
+                mainPage?.SwitchToOverview();
             }
             catch
             {

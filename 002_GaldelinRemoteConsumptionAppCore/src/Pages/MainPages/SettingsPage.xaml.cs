@@ -26,7 +26,7 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         }
         private void ChangeUserSettingsButton_ClickedHandler(object sender, EventArgs e)
         {
-            Navigation.PushAsync(new SettingsUserSettingsPage());
+            Navigation.PushAsync(new SettingsUserInfoPage());
         }
         private void ChangePinButton_ClickedHandler(object sender, EventArgs e)
         {

@@ -1,0 +1,7 @@
+namespace Galdelin.RemoteConsumption.App.Core.Models
+{
+    public class CarrierReturnedModel
+    {
+        public AddressModel CollectionAddress { get; set; }
+    }
+}

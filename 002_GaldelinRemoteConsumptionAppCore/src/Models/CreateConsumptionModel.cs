@@ -1,0 +1,7 @@
+namespace Galdelin.RemoteConsumption.App.Core.Models
+{
+    public class CreateConsumptionModel
+    {
+        public decimal Amount { get; set; }
+    }
+}
