@@ -129,7 +129,7 @@ namespace Galdelin.Host
                     page.Appearing += (s, e) => Console.WriteLine($"page: {page.GetType().Name}");
                     break;
                 case NavigationPage navigation:
-                    navigation.Pushed += (s, e) => Swap(navigation, e.Page, navigation.CurrentPage);
+                    navigation.Pushed += (s, e) => Swap(navigation, navigation.Navigation.NavigationStack.Reverse().Skip(1).FirstOrDefault(), e.Page);
                     navigation.Popped += (s, e) => Swap(navigation, e.Page, navigation.CurrentPage);
                     navigation.PoppedToRoot += (s, e) => Swap(navigation, null, navigation.CurrentPage);
                     break;
