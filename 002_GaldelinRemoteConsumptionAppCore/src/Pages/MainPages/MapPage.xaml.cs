@@ -4,6 +4,7 @@ using Galdelin.RemoteConsumption.App.Core.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -199,9 +200,9 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         public async Task<GeocodeAddress> GetPlacemarks(double latitude, double longitude)
         {
             // The service expects each coordinate with a hemisphere letter in front, for example
-            // "N52.1,E5.3". The number is formatted with the current culture.
-            var lat = 'N' + latitude.ToString();
-            var lon = 'E' + longitude.ToString();
+            // "N52.1,E5.3". The number is formatted with the invariant culture.
+            var lat = 'N' + latitude.ToString(CultureInfo.InvariantCulture);
+            var lon = 'E' + longitude.ToString(CultureInfo.InvariantCulture);
             var str = await ApiClient.GetGeocode($"ReverseGeocode.asmx/GetAddressAsJson?gpsPosition={lat},{lon}");
             var jsond = XElement.Parse(str);
             var address = jsond.FirstNode;
