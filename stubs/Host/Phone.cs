@@ -64,6 +64,7 @@ namespace Galdelin.Host
                     if (e.PropertyName == nameof(Application.MainPage))
                         phone.Show(phone.App.MainPage);
                 };
+                phone.App.ModalPushing += (s, e) => (phone.App.MainPage.Navigation.ModalStack.LastOrDefault() ?? phone.App.MainPage).SendDisappearing();
                 phone.App.ModalPushed += (s, e) => phone.Show(e.Modal);
                 phone.App.ModalPopped += (s, e) =>
                 {
@@ -111,17 +112,20 @@ namespace Galdelin.Host
             if (page == null)
                 return;
             Enable(page);
-            page.DescendantAdded += (s, e) => Enable(e.Element);
             page.SendAppearing();
         }
 
         private void Enable(Element element)
         {
-            if (element is VisualElement visual && !visual.IsPlatformEnabled)
+            if (element is VisualElement visual)
             {
+                if (visual.IsPlatformEnabled)
+                    return;
                 visual.IsPlatformEnabled = true;
                 visual.FocusChangeRequested += OnFocusChangeRequested;
             }
+            if (element is Page root)
+                root.DescendantAdded += (s, e) => Enable(e.Element);
 
             switch (element)
             {
@@ -131,7 +135,7 @@ namespace Galdelin.Host
                 case NavigationPage navigation:
                     navigation.Pushed += (s, e) => Swap(navigation, navigation.Navigation.NavigationStack.Reverse().Skip(1).FirstOrDefault(), e.Page);
                     navigation.Popped += (s, e) => Swap(navigation, e.Page, navigation.CurrentPage);
-                    navigation.PoppedToRoot += (s, e) => Swap(navigation, null, navigation.CurrentPage);
+                    navigation.PoppedToRoot += (s, e) => Swap(navigation, ((PoppedToRootEventArgs)e).PoppedPages.LastOrDefault(), navigation.CurrentPage);
                     break;
                 case TabbedPage tabs:
                     Page shownTab = tabs.CurrentPage;

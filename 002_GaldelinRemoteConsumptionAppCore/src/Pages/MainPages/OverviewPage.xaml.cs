@@ -204,16 +204,16 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         }
 
         /// <summary>
-        /// Raised by the scanner off the UI thread. Closing the scanner is queued to the main
-        /// thread, while the search text is set right away, so the list filters on the scanned
-        /// barcode.
+        /// Raised by the scanner off the UI thread. The search text is set right away, so the list
+        /// filters on the scanned barcode, and only then is closing the scanner queued to the main
+        /// thread, so this page, shown again, refreshes with that text.
         /// </summary>
         private void ScannerPage_OnScanResultHandler(ZXing.Result result)
         {
             var barcode = result.Text;
-            Device.BeginInvokeOnMainThread(Cleanup);
             SearchValue = barcode;
             Search();
+            Device.BeginInvokeOnMainThread(Cleanup);
         }
 
         private async void RefreshToolbarItem_ClickedHandler(object sender, EventArgs e)

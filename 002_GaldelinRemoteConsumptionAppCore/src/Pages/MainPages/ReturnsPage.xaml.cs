@@ -101,11 +101,11 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         private void ScannerPage_OnScanResultHandler(ZXing.Result result)
         {
             var scanResult = result.Text;
-            // Cleanup runs later on the UI thread, so the carrier lookup below proceeds without
-            // waiting for the scanner page to close.
-            Device.BeginInvokeOnMainThread(Cleanup);
             var viewModel = (ReturnViewModel)BindingContext;
             viewModel.SetSelectedCarrier(scanResult);
+            // Cleanup is queued only once the carrier is selected, so this page, shown again when
+            // the scanner closes, keeps the selection instead of reloading the carriers.
+            Device.BeginInvokeOnMainThread(Cleanup);
             // A scanned code that matches no carrier leaves SelectedCarrier null, which is
             // reported to the user.
             if (viewModel.SelectedCarrier == null)
