@@ -34,9 +34,12 @@ namespace Galdelin.Host
         public List<Exception> Errors => Ui.Errors;
 
         /// <summary>The page on top: the last modal page, else the main page, down to the shown tab and the top of its stack.</summary>
-        public Page CurrentPage => Ui.Invoke(() => Visible(App.MainPage.Navigation.ModalStack.LastOrDefault() ?? App.MainPage));
+        public Page CurrentPage => Ui.Invoke(() => Visible(Top));
 
         public VisualElement Focused => _focused;
+
+        /// <summary>The last modal page, else the main page.</summary>
+        private Page Top => App.MainPage.Navigation.ModalStack.LastOrDefault() ?? App.MainPage;
 
         /// <summary>
         /// Starts the app with its properties in the given file, as a phone's launcher does.
@@ -64,12 +67,12 @@ namespace Galdelin.Host
                     if (e.PropertyName == nameof(Application.MainPage))
                         phone.Show(phone.App.MainPage);
                 };
-                phone.App.ModalPushing += (s, e) => (phone.App.MainPage.Navigation.ModalStack.LastOrDefault() ?? phone.App.MainPage).SendDisappearing();
+                phone.App.ModalPushing += (s, e) => phone.Top.SendDisappearing();
                 phone.App.ModalPushed += (s, e) => phone.Show(e.Modal);
                 phone.App.ModalPopped += (s, e) =>
                 {
                     e.Modal.SendDisappearing();
-                    phone.Show(phone.App.MainPage.Navigation.ModalStack.LastOrDefault() ?? phone.App.MainPage);
+                    phone.Show(phone.Top);
                 };
                 phone.Show(phone.App.MainPage);
                 phone.App.SendStart();
