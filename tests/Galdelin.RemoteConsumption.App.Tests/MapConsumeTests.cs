@@ -104,7 +104,11 @@ namespace Galdelin.RemoteConsumption.App.Tests
             {
                 var carrier = Carrier(session, 1);
                 var consumed = carrier.ConsumptionAmount;
-                OpenConsume(session, 1);
+                var fresh = OpenConsume(session, 1);
+                Assert.True(session.Phone.WaitUntil(() => fresh.UndoModel != null && !fresh.IsBusy));
+                Assert.False(fresh.UndoModel.CanUndo);
+                Assert.False(session.Phone.Run(() => fresh.ToolbarItems.Single(i => i.Text == "Ongedaan maken").IsEnabled));
+                Assert.False(Shows(session, fresh.PreviousConsumptionText) || Shows(session, fresh.PreviousConsumptionByText));
                 session.Type("ConsumeAmountEntry", "25");
                 session.Click("Opslaan");
                 session.WaitForAlert("Succes: Succesvol bijgewerkt");
@@ -112,7 +116,7 @@ namespace Galdelin.RemoteConsumption.App.Tests
                 Assert.Equal(consumed + 25, carrier.ConsumptionAmount);
 
                 var page = OpenConsume(session, 1);
-                Assert.True(session.Phone.WaitUntil(() => page.UndoModel?.CanUndo == true));
+                Assert.True(session.Phone.WaitUntil(() => page.UndoModel?.CanUndo == true && !page.IsBusy));
                 session.Toolbar("Ongedaan maken");
                 session.WaitFor<OverviewPage>();
                 Assert.Equal(consumed, carrier.ConsumptionAmount);
@@ -132,7 +136,7 @@ namespace Galdelin.RemoteConsumption.App.Tests
                 session.LogIn("jdevries", "12345");
 
                 var page = OpenConsume(session, 1);
-                Assert.True(session.Phone.WaitUntil(() => page.UndoModel != null));
+                Assert.True(session.Phone.WaitUntil(() => page.UndoModel != null && !page.IsBusy));
                 Assert.True(Shows(session, $"Resterend: {available:0.0}m"));
                 Assert.True(Shows(session, $"Vorig verbruik: {20m:0.0}m"));
 

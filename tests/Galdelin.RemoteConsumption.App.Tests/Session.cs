@@ -77,6 +77,7 @@ namespace Galdelin.RemoteConsumption.App.Tests
         public void Toolbar(string textOrIcon) => Phone.Run(() =>
         {
             var item = Page.ToolbarItems.Single(i => i.Text == textOrIcon || (i.IconImageSource as FileImageSource)?.File == textOrIcon);
+            Assert.True(item.IsEnabled, textOrIcon + " is disabled");
             ((IMenuItemController)item).Activate();
         });
 

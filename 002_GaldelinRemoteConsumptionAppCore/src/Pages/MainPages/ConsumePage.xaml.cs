@@ -35,6 +35,8 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
             set
             {
                 _undoModel = value;
+                // A toolbar item's IsEnabled only passes its own value to a binding, so it is set here.
+                UndoToolbarItem.IsEnabled = value?.CanUndo == true;
                 OnPropertyChanged(nameof(UndoModel));
                 OnPropertyChanged(nameof(PreviousConsumptionText));
                 OnPropertyChanged(nameof(PreviousConsumptionByText));
