@@ -35,8 +35,10 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
             set
             {
                 _undoModel = value;
-                // A toolbar item's IsEnabled only passes its own value to a binding, so it is set here.
-                UndoToolbarItem.IsEnabled = value?.CanUndo == true;
+                // A toolbar item's IsEnabled only passes its own value to a binding, so it is set
+                // here, once InitializeComponent has created it.
+                if (UndoToolbarItem != null)
+                    UndoToolbarItem.IsEnabled = value?.CanUndo == true;
                 OnPropertyChanged(nameof(UndoModel));
                 OnPropertyChanged(nameof(PreviousConsumptionText));
                 OnPropertyChanged(nameof(PreviousConsumptionByText));
@@ -85,6 +87,9 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
             LoadUndoInfo();
 
             InitializeComponent();
+            // The undo info can load before the toolbar item exists; the setter skips it then.
+            if (UndoModel != null)
+                UndoToolbarItem.IsEnabled = UndoModel.CanUndo;
         }
 
         private async Task LoadUndoInfo()
