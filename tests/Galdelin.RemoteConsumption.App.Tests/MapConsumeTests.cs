@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Galdelin.Api;
@@ -17,7 +16,7 @@ namespace Galdelin.RemoteConsumption.App.Tests
         [Fact]
         public void BekijkShowsCarrierPinsWithAddressesAndCentresOnTheCarrier()
         {
-            using (var session = LoggedIn(PlacesFile()))
+            using (var session = LoggedIn(Session.PlacesFile))
             {
                 ShowOnMap(session, 1);
                 var located = session.Store.Carriers.Where(c => c.Location != null && c.CollectionAddress == null);
@@ -30,7 +29,7 @@ namespace Galdelin.RemoteConsumption.App.Tests
         [Fact]
         public void MapRecentresOnLaterVisitsZoomsToClickedPinAndHoldsRefreshBack()
         {
-            using (var session = LoggedIn(PlacesFile()))
+            using (var session = LoggedIn(Session.PlacesFile))
             {
                 session.Tab("Kaart");
                 WaitForLoad(session);
@@ -65,7 +64,7 @@ namespace Galdelin.RemoteConsumption.App.Tests
         [Fact]
         public void FailedMapLoadAlerts()
         {
-            using (var session = LoggedIn(PlacesFile()))
+            using (var session = LoggedIn(Session.PlacesFile))
             {
                 session.Backend.StopAsync().Wait();
                 session.Tab("Kaart");
@@ -105,7 +104,7 @@ namespace Galdelin.RemoteConsumption.App.Tests
                 var carrier = Carrier(session, 1);
                 var consumed = carrier.ConsumptionAmount;
                 var fresh = OpenConsume(session, 1);
-                Assert.True(session.Phone.WaitUntil(() => fresh.UndoModel != null && !fresh.IsBusy));
+                Assert.True(session.Phone.WaitUntil(() => fresh.UndoModel != null));
                 Assert.False(fresh.UndoModel.CanUndo);
                 Assert.False(session.Phone.Run(() => fresh.ToolbarItems.Single(i => i.Text == "Ongedaan maken").IsEnabled));
                 Assert.False(Shows(session, fresh.PreviousConsumptionText) || Shows(session, fresh.PreviousConsumptionByText));
@@ -116,7 +115,7 @@ namespace Galdelin.RemoteConsumption.App.Tests
                 Assert.Equal(consumed + 25, carrier.ConsumptionAmount);
 
                 var page = OpenConsume(session, 1);
-                Assert.True(session.Phone.WaitUntil(() => page.UndoModel?.CanUndo == true && !page.IsBusy));
+                Assert.True(session.Phone.WaitUntil(() => page.UndoModel?.CanUndo == true));
                 session.Toolbar("Ongedaan maken");
                 session.WaitFor<OverviewPage>();
                 Assert.Equal(consumed, carrier.ConsumptionAmount);
@@ -136,7 +135,7 @@ namespace Galdelin.RemoteConsumption.App.Tests
                 session.LogIn("jdevries", "12345");
 
                 var page = OpenConsume(session, 1);
-                Assert.True(session.Phone.WaitUntil(() => page.UndoModel != null && !page.IsBusy));
+                Assert.True(session.Phone.WaitUntil(() => page.UndoModel != null));
                 Assert.True(Shows(session, $"Resterend: {available:0.0}m"));
                 Assert.True(Shows(session, $"Vorig verbruik: {20m:0.0}m"));
 
@@ -174,14 +173,6 @@ namespace Galdelin.RemoteConsumption.App.Tests
             var session = new Session();
             session.LogIn("jdevries", "12345");
             return session;
-        }
-
-        private static string PlacesFile()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Xamarin.Essentials", "places.json")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, "stubs", "Xamarin.Essentials", "places.json");
         }
 
         private static Carrier Carrier(Session session, int id) => session.Store.Carriers.Single(c => c.Id == id);

@@ -125,8 +125,11 @@ namespace Galdelin.RemoteConsumption.App.Tests
                 Assert.False(session.Phone.Run(() => busy.IsVisible));
 
                 lock (session.Store)
+                {
                     session.Store.Carriers.Single(c => c.Id == 4).CollectionAddress = new Api.Address { Street = "Damrak" };
-                Assert.True(session.Phone.Run(() => { session.Toolbar("Refresh_White"); return busy.IsVisible; }));
+                    session.Toolbar("Refresh_White");
+                    Assert.True(session.Phone.Run(() => busy.IsVisible));
+                }
                 Assert.True(session.Phone.WaitUntil(() => !busy.IsVisible && overview.Models.Count == 3));
 
                 session.Backend.StopAsync().Wait();

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Galdelin.RemoteConsumption.App.Core.Pages.MainPages;
 using Galdelin.RemoteConsumption.App.Core.ViewModels;
@@ -12,7 +11,6 @@ namespace Galdelin.RemoteConsumption.App.Tests
     {
         private const string PickerName = "SylevexTagPicker";
         private static readonly string[] Fields = { "entryStreet", "entryHouseNumber", "entryZipCode", "entryCity" };
-        private static readonly string Places = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Xamarin.Essentials/places.json"));
 
         [Fact]
         public void ReturnByPickingSendsTypedAddressAndShowsOverview()
@@ -59,7 +57,7 @@ namespace Galdelin.RemoteConsumption.App.Tests
                     s.Click("Volgende");
                     s.WaitFor<ReturnsStep2Page>();
                     Environment.SetEnvironmentVariable("GALDELIN_DEVICE_LOCATION", "52.0907,5.1214");
-                    Environment.SetEnvironmentVariable("GALDELIN_PLACES_FILE", Places);
+                    Environment.SetEnvironmentVariable("GALDELIN_PLACES_FILE", Session.PlacesFile);
                     s.Click("Ik sta bij de haspel.");
                     var page = (ReturnsStep2Page)s.Page;
                     Assert.True(s.Phone.WaitUntil(() => FormShown(page)));

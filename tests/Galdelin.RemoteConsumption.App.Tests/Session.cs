@@ -40,6 +40,9 @@ namespace Galdelin.RemoteConsumption.App.Tests
 
         public Page Page => Phone.CurrentPage;
 
+        /// <summary>The places file of the Xamarin.Essentials stand-in, for GALDELIN_PLACES_FILE.</summary>
+        public static readonly string PlacesFile = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Xamarin.Essentials/places.json"));
+
         public static WebApplication StartBackend()
         {
             var backend = Galdelin.Api.Backend.Build(new[] { "--urls", "http://127.0.0.1:0" });
