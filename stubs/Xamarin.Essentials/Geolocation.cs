@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Essentials (device part): the device's last known location is the setting
-// GALDELIN_DEVICE_LOCATION, "latitude,longitude" in invariant numbers; with none set there is no fix.
+// GALDELIN_DEVICE_LOCATION, "latitude,longitude" in invariant numbers; with none set there is no fix,
+// and "off" means the location services are off, so the call throws.
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
@@ -13,6 +14,8 @@ namespace Xamarin.Essentials
             var setting = Environment.GetEnvironmentVariable("GALDELIN_DEVICE_LOCATION");
             if (string.IsNullOrWhiteSpace(setting))
                 return Task.FromResult<Location>(null);
+            if (setting == "off")
+                return Task.FromException<Location>(new InvalidOperationException("Location services are not enabled on the device."));
 
             var parts = setting.Split(',');
             return Task.FromResult(new Location(

@@ -1,7 +1,7 @@
 // Stand-in for ZXing.Net.Mobile.Forms (not served here): the camera scanner page. The camera is a
 // device; its frame is the binary PGM (P5) image named by the setting GALDELIN_SCANNER_FRAME. While the
-// page scans, it decodes that frame with ZXing.Net and raises OnScanResult off the UI thread, as the
-// real scanner does.
+// page scans, it decodes that frame with ZXing.Net and raises OnScanResult off the UI thread for each
+// frame it reads, every 100 ms, until scanning or analyzing stops, as the real scanner does.
 using System;
 using System.IO;
 using System.Linq;
@@ -35,11 +35,14 @@ namespace ZXing.Net.Mobile.Forms
         {
             base.OnAppearing();
             IsScanning = true;
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 var result = Decode(Environment.GetEnvironmentVariable("GALDELIN_SCANNER_FRAME"));
-                if (result != null && IsScanning && IsAnalyzing)
+                while (result != null && IsScanning && IsAnalyzing)
+                {
                     OnScanResult?.Invoke(result);
+                    await Task.Delay(100);
+                }
             });
         }
 

@@ -101,6 +101,11 @@ namespace Galdelin.RemoteConsumption.App.Tests
                 AssertError(session, "Gebruiker is inactief.");
                 Assert.IsType<LoginPage>(session.Page);
                 Assert.Null(session.Phone.Run(() => Core.App.Username));
+
+                session.Type("passwordEntry", "11111");
+                LogInThenNetworkDrops(session);
+                AssertError(session, "Er is iets fout gegaan.");
+                Assert.IsType<LoginPage>(session.Page);
             }
         }
 
@@ -120,6 +125,11 @@ namespace Galdelin.RemoteConsumption.App.Tests
                 session.Type("passwordEntry", "11111");
                 session.Click("Login");
                 AssertError(session, "Gebruiker is inactief.");
+                Assert.IsType<LoginPinPage>(session.Page);
+
+                session.Type("passwordEntry", "11111");
+                LogInThenNetworkDrops(session);
+                AssertError(session, "Er is iets fout gegaan.");
                 Assert.IsType<LoginPinPage>(session.Page);
             }
         }
@@ -172,6 +182,18 @@ namespace Galdelin.RemoteConsumption.App.Tests
             finally
             {
                 dev.StopAsync().Wait();
+            }
+        }
+
+        /// <summary>Taps Login; the backend answers the login, then the network is gone for the active check.</summary>
+        private static void LogInThenNetworkDrops(Session session)
+        {
+            var down = Session.StartBackend();
+            down.StopAsync().Wait();
+            lock (session.Store)
+            {
+                session.Click("Login");
+                ApiClient.ProdBaseAddress = down.Urls.First();
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -31,8 +32,15 @@ namespace Galdelin.RemoteConsumption.App.Tests
         {
             using (var session = LoggedIn(Session.PlacesFile))
             {
-                session.Tab("Kaart");
+                var clears = 0;
+                lock (session.Store)
+                {
+                    session.Tab("Kaart");
+                    session.Phone.Run(() => Map(session).Pins.CollectionChanged += (s, e) => clears += e.Action == NotifyCollectionChangedAction.Reset ? 1 : 0);
+                    session.Toolbar("Refresh_White.png"); // while the first load runs: no second load
+                }
                 WaitForLoad(session);
+                Assert.False(session.Phone.WaitUntil(() => clears > 1, 1000), "a second load ran");
                 var wide = Region(session);
                 var pinned = Carrier(session, 2);
                 session.Phone.Run(() => Map(session).Pins.Single(p => p.Label == pinned.Name).SendClicked());

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Galdelin.RemoteConsumption.App.Core.Controls;
 using Galdelin.RemoteConsumption.App.Core.Pages;
 using Galdelin.RemoteConsumption.App.Core.Pages.MainPages;
@@ -40,13 +41,19 @@ namespace Galdelin.RemoteConsumption.App.Tests
             using (var session = new Session())
             {
                 var overview = Open(session);
+                var main = session.Phone.Run(() => Thread.CurrentThread);
+                var offMain = false;
+                overview.PropertyChanged += (s, e) => offMain |= Thread.CurrentThread != main;
                 Session.PointCameraAt("SN-1003");
-                session.Toolbar("Camera_White");
-                // The scanner closes: the overview is on top again, filtered on the decoded text.
+                // The main thread is busy while the camera reads several frames.
+                session.Phone.Run(() => { session.Toolbar("Camera_White"); Thread.Sleep(350); });
+                // The scanner closes once: the overview is on top again, filtered on the decoded text
+                // on the main thread.
                 Assert.True(session.Phone.WaitUntil(() => session.Page == overview && overview.Models.Count == 1),
                     $"shown: {session.Page.GetType().Name}");
                 Assert.Equal(new[] { 3 }, Ids(session, overview));
                 Assert.Equal("SN-1003", session.Phone.Run(() => overview.FindByName<SearchBar>("SearchBar1").Text));
+                Assert.False(offMain, "the list changed off the main thread");
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using Galdelin.RemoteConsumption.App.Core.Pages.MainPages;
 using Galdelin.RemoteConsumption.App.Core.ViewModels;
 using Xamarin.Forms;
@@ -109,6 +111,7 @@ namespace Galdelin.RemoteConsumption.App.Tests
 
                     Scan(s, "SN-4040");
                     s.WaitForAlert("Scan: Geen resultaat gevonden.");
+                    Assert.Single(s.Phone.Alerts, "Scan: Geen resultaat gevonden.");
                     Assert.Null(s.Phone.Run(() => vm.SelectedCarrier));
 
                     Assert.True(s.Phone.WaitUntil(() => s.Find<Picker>(PickerName).Items.Count == 4)); // the reload on reappearing
@@ -138,6 +141,13 @@ namespace Galdelin.RemoteConsumption.App.Tests
 
                 s.Click("Ik sta bij de haspel.");
                 Assert.False(s.Phone.Run(() => FormShown(page)));
+                Environment.SetEnvironmentVariable("GALDELIN_DEVICE_LOCATION", "off");
+                s.Click("Ik sta bij de haspel.");
+                s.WaitForAlert("Fout: Er is iets fout gegaan.");
+                Environment.SetEnvironmentVariable("GALDELIN_DEVICE_LOCATION", null);
+                Assert.False(s.Phone.Run(() => FormShown(page)));
+                lock (s.Phone.Alerts)
+                    s.Phone.Alerts.Clear();
                 s.Click("Stuur retour");
                 Assert.Equal("Geef eerst een adres op.", Error(s, page));
 
@@ -214,9 +224,21 @@ namespace Galdelin.RemoteConsumption.App.Tests
         /// <summary>Points the camera at the code, taps the scan button, waits for the scanner to close.</summary>
         private static void Scan(Session s, string code)
         {
+            var main = s.Phone.Run(() => Thread.CurrentThread);
+            var vm = s.Phone.Run(() => (ReturnViewModel)s.Page.BindingContext);
+            var offMain = false;
+            PropertyChangedEventHandler check = (o, e) => offMain |= Thread.CurrentThread != main;
+            vm.PropertyChanged += check;
             Session.PointCameraAt(code);
-            s.Phone.Run(() => Session.Descendants(s.Page).OfType<Button>().Single(b => (b.ImageSource as FileImageSource)?.File == "Camera_White").SendClicked());
+            // The main thread is busy while the camera reads several frames.
+            s.Phone.Run(() =>
+            {
+                Session.Descendants(s.Page).OfType<Button>().Single(b => (b.ImageSource as FileImageSource)?.File == "Camera_White").SendClicked();
+                Thread.Sleep(350);
+            });
             Assert.True(s.Phone.WaitUntil(() => s.Phone.App.MainPage.Navigation.ModalStack.Count == 0 && s.Page is ReturnsPage), "scanner did not close");
+            vm.PropertyChanged -= check;
+            Assert.False(offMain, "the selection changed off the main thread");
         }
 
         private static string Ids(ReturnsOverviewPage page) => string.Join(" ", page.Models.Select(m => m.Id).OrderBy(i => i));

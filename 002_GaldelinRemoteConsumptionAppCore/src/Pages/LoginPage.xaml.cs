@@ -64,7 +64,7 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages
 
         /// <summary>
         /// The PIN field is cleared on every outcome, success included. IsBusy is reset after all
-        /// three branches.
+        /// three branches and after a failed active check.
         /// </summary>
         private async void DoLogin()
         {
@@ -79,29 +79,37 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages
             // XAML.
             IsBusy = true;
 
-            // Do login
-            if (!await AreCredentialsCorrect(user))
+            try
             {
-                // Credentials are incorrect
-                ThrowUiError(true, "Pincode is incorrect.");
-            }
-            else if (!await ApiClient.IsAllowed())
-            {
-                // User is inactive
-                ThrowUiError(true, "Gebruiker is inactief.");
-            }
-            else
-            {
-                // Finish loader
-                IsBusy = false;
+                // Do login
+                if (!await AreCredentialsCorrect(user))
+                {
+                    // Credentials are incorrect
+                    ThrowUiError(true, "Pincode is incorrect.");
+                }
+                else if (!await ApiClient.IsAllowed())
+                {
+                    // User is inactive
+                    ThrowUiError(true, "Gebruiker is inactief.");
+                }
+                else
+                {
+                    // Finish loader
+                    IsBusy = false;
                 
-                // Credentials are correct, go to the main screen
-                usernameEntry.Unfocus();
-                passwordEntry.Unfocus();
+                    // Credentials are correct, go to the main screen
+                    usernameEntry.Unfocus();
+                    passwordEntry.Unfocus();
 
-                // The user name is stored only after both the login and the active check succeed.
-                App.Username = user.Username;
-                App.GotoMainScreen();
+                    // The user name is stored only after both the login and the active check succeed.
+                    App.Username = user.Username;
+                    App.GotoMainScreen();
+                }
+            }
+            catch
+            {
+                // The active check failed, by the network or the server.
+                ThrowUiError(true, "Er is iets fout gegaan.");
             }
 
             // Finish loader

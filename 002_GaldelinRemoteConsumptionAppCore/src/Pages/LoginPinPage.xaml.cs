@@ -58,14 +58,21 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages
                 return;
             }
 
-            if (!await ApiClient.IsAllowed())
+            try
             {
-                ThrowUiError(true, "Gebruiker is inactief.");
+                if (!await ApiClient.IsAllowed())
+                {
+                    ThrowUiError(true, "Gebruiker is inactief.");
+                }
+                else
+                {
+                    passwordEntry.Unfocus();
+                    App.GotoMainScreen();
+                }
             }
-            else
+            catch
             {
-                passwordEntry.Unfocus();
-                App.GotoMainScreen();
+                ThrowUiError(true, "Er is iets fout gegaan.");
             }
 
             IsBusy = false;

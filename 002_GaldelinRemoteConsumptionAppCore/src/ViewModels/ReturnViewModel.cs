@@ -38,7 +38,7 @@ namespace Galdelin.RemoteConsumption.App.Core.ViewModels
                 NotifyPropertyChanged("SelectedCarrier");
             }
         }
-        private bool _showCarrierInfo { get; set; } = true; 
+        private bool _showCarrierInfo { get; set; }
         public bool ShowCarrierInfo
         {
             get
@@ -88,15 +88,11 @@ namespace Galdelin.RemoteConsumption.App.Core.ViewModels
         }
 
         /// <summary>
-        /// Only ever turns the info panel on; clearing the selection leaves ShowCarrierInfo as it
-        /// was, starting at true.
+        /// Shows the info panel while a carrier is selected and hides it otherwise.
         /// </summary>
         public void ShowCarrierInformation()
         {
-            if (SelectedCarrier != null)
-            {
-                ShowCarrierInfo = true;
-            }
+            ShowCarrierInfo = SelectedCarrier != null;
         }
     }
 }

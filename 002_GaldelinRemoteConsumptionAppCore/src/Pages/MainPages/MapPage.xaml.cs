@@ -40,10 +40,12 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
 
         /// <summary>
         /// Shows the busy indicator, fetches every carrier, rebuilds all pins and then applies any
-        /// pending focus. It always ends in the 65-second cooldown, even when loading fails.
+        /// pending focus. It always ends in the 65-second cooldown, even when loading fails. While a
+        /// load runs, another is not started.
         /// </summary>
         public async void LoadData()
         {
+            if (IsBusy) return;
             try
             {
                 IsBusy = true;

@@ -204,16 +204,22 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         }
 
         /// <summary>
-        /// Raised by the scanner off the UI thread. The search text is set right away, so the list
-        /// filters on the scanned barcode, and only then is closing the scanner queued to the main
-        /// thread, so this page, shown again, refreshes with that text.
+        /// Raised by the scanner off the UI thread, for each frame it reads until scanning stops, so
+        /// the work is queued to the main thread and done for the first result only. The search text
+        /// is set before the scanner closes, so this page, shown again, refreshes with that text.
         /// </summary>
         private void ScannerPage_OnScanResultHandler(ZXing.Result result)
         {
             var barcode = result.Text;
-            SearchValue = barcode;
-            Search();
-            Device.BeginInvokeOnMainThread(Cleanup);
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                // A later result, queued before Cleanup stopped the scanner, finds it closed.
+                if (_scannerPage == null)
+                    return;
+                SearchValue = barcode;
+                Search();
+                Cleanup();
+            });
         }
 
         private async void RefreshToolbarItem_ClickedHandler(object sender, EventArgs e)

@@ -95,26 +95,30 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         }
 
         /// <summary>
-        /// The scanner raises this on a background thread; every UI call here must be marshalled
-        /// through Device.BeginInvokeOnMainThread.
+        /// The scanner raises this on a background thread, for each frame it reads until scanning
+        /// stops; every UI call here must be marshalled through Device.BeginInvokeOnMainThread, and
+        /// only the first result is used.
         /// </summary>
         private void ScannerPage_OnScanResultHandler(ZXing.Result result)
         {
             var scanResult = result.Text;
-            var viewModel = (ReturnViewModel)BindingContext;
-            viewModel.SetSelectedCarrier(scanResult);
-            // Cleanup is queued only once the carrier is selected, so this page, shown again when
-            // the scanner closes, keeps the selection instead of reloading the carriers.
-            Device.BeginInvokeOnMainThread(Cleanup);
-            // A scanned code that matches no carrier leaves SelectedCarrier null, which is
-            // reported to the user.
-            if (viewModel.SelectedCarrier == null)
+            Device.BeginInvokeOnMainThread(() =>
             {
-                Device.BeginInvokeOnMainThread(() =>
+                // A later result, queued before Cleanup stopped the scanner, finds it closed.
+                if (_scannerPage == null)
+                    return;
+                var viewModel = (ReturnViewModel)BindingContext;
+                viewModel.SetSelectedCarrier(scanResult);
+                // Cleanup runs only once the carrier is selected, so this page, shown again when
+                // the scanner closes, keeps the selection instead of reloading the carriers.
+                Cleanup();
+                // A scanned code that matches no carrier leaves SelectedCarrier null, which is
+                // reported to the user.
+                if (viewModel.SelectedCarrier == null)
                 {
                     DisplayAlert("Scan", "Geen resultaat gevonden.", "Ok");
-                });
-            }
+                }
+            });
         }
 
         private async void NextButton_ClickedHandler(object sender, EventArgs args)

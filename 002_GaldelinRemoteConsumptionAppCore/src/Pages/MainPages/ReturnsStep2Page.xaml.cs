@@ -205,7 +205,15 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         private async void CurrentLocationButton_ClickedHandler(object sender, EventArgs e)
         {
             ClearAddress();
-            await FillCurrentPosition();
+            try
+            {
+                await FillCurrentPosition();
+            }
+            catch
+            {
+                // No location permission, location services off, or no network for the geocoding.
+                await DisplayAlert("Fout", "Er is iets fout gegaan.", "Ok");
+            }
         }
 
         private void OtherLocationButton_ClickedHandler(object sender, EventArgs e)

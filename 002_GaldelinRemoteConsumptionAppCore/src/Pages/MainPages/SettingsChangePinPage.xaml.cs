@@ -153,6 +153,9 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
 
         private async void TryChangingPin()
         {
+            // A save still running is not started again.
+            if (IsBusy) return;
+
             if (ValidatePin() != PinError.NoError)
             {
                 ThrowUiError(true, ValidatePin().GetDescription());
