@@ -139,8 +139,6 @@ namespace Galdelin.RemoteConsumption.App.Core
                 Value = Color.Transparent
             });
             resources.Add(entryStyle);
-
-            Resources = resources;
         }
     }
 }
