@@ -95,8 +95,7 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         {
             if (_focusMutex) { _focusMutex = false; return; }
 
-            // 5 is the index of NewPin1 in entries, after the five current-PIN entries.
-            pinIndex = 5;
+            pinIndex = currentEntries.Count;
             NewPin1.Focus();
             newEntries.ForEach(i => i.Text = string.Empty);
         }
@@ -105,9 +104,7 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
         {
             if (_focusMutex) { _focusMutex = false; return; }
 
-            // 10 is the index of NewPinExtra1 in entries, after the current-PIN and new-PIN
-            // groups.
-            pinIndex = 10;
+            pinIndex = currentEntries.Count + newEntries.Count;
             NewPinExtra1.Focus();
             newExtraEntries.ForEach(i => i.Text = string.Empty);
         }
