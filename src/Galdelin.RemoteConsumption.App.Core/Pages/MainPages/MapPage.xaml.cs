@@ -206,8 +206,8 @@ namespace Galdelin.RemoteConsumption.App.Core.Pages.MainPages
             var lat = 'N' + latitude.ToString(CultureInfo.InvariantCulture);
             var lon = 'E' + longitude.ToString(CultureInfo.InvariantCulture);
             var str = await ApiClient.GetGeocode($"ReverseGeocode.asmx/GetAddressAsJson?gpsPosition={lat},{lon}");
-            var jsond = XElement.Parse(str);
-            var address = jsond.FirstNode;
+            var xml = XElement.Parse(str);
+            var address = xml.FirstNode;
             return JsonConvert.DeserializeObject<GeocodeAddress>(address.ToString());
         }
     }
